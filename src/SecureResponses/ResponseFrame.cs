@@ -2,6 +2,7 @@ using System;
 using e3DX0j0NuQbsUV8Twt;
 using euQmxlH3oTVe0HX6TZ;
 using ErrorTracking;
+using IntegrityCheck;
 using PayloadCipher;
 
 namespace SecureResponses
@@ -39,7 +40,7 @@ namespace SecureResponses
 			{
 				return 1L;
 			}
-			if (this.checksum != array[array.Length - 1])
+			if (this.checksum != Checksum.ComputeXorChecksum(array, array.Length - 1))
 			{
 				ErrorLog.RecordStatus(StatusCode.ChecksumMismatch);
 				return 2L;
