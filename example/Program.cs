@@ -5,7 +5,7 @@ using Tormenex.Net.Apis;
 namespace Example
 {
 	/// <summary>
-	/// Attaches one emulated key, serial 01..10 and user PIN 1234, then runs each public call with
+	/// Attaches one emulated key, serial bytes 1 to 16 and user PIN 1234, then runs each public call with
 	/// the PIN given on the command line.
 	/// </summary>
 	internal static class Program
