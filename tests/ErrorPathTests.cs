@@ -1,4 +1,4 @@
-using e3DX0j0NuQbsUV8Twt;
+using ErrorTracking;
 using Tormenex.Net.Apis;
 using Xunit;
 

@@ -1,11 +1,8 @@
 using System;
-using e3DX0j0NuQbsUV8Twt;
-using eODgI8cQ9ETHmDfKhg;
 using ErrorTracking;
-using euQmxlH3oTVe0HX6TZ;
+using SecureMessaging;
 using IntegrityCheck;
 using PayloadCipher;
-using SecureMessaging;
 using SecureResponses;
 using Xunit;
 

@@ -1,5 +1,5 @@
 using System.Linq;
-using e3DX0j0NuQbsUV8Twt;
+using ErrorTracking;
 using Tormenex.Net.Apis;
 using Xunit;
 

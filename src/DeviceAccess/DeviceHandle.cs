@@ -1,6 +1,4 @@
 using System;
-using ecIHtpRHGtVyuMb9E4;
-using e3DX0j0NuQbsUV8Twt;
 using ErrorTracking;
 
 

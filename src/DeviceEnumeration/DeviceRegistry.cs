@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
-using ecIHtpRHGtVyuMb9E4;
-using e3DX0j0NuQbsUV8Twt;
+using DeviceAccess;
 using ErrorTracking;
 using IntegrityGuard;
 

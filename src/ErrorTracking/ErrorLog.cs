@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using e3DX0j0NuQbsUV8Twt;
 
 namespace ErrorTracking
 {

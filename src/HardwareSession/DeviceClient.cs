@@ -1,9 +1,6 @@
 using System;
 using DeviceEnumeration;
-using ecIHtpRHGtVyuMb9E4;
-using e3DX0j0NuQbsUV8Twt;
-using eODgI8cQ9ETHmDfKhg;
-using euQmxlH3oTVe0HX6TZ;
+using DeviceAccess;
 using ErrorTracking;
 using SecureMessaging;
 using SecureResponses;

@@ -1,10 +1,7 @@
 using System;
 using System.Security.Cryptography;
-using e3DX0j0NuQbsUV8Twt;
-using eODgI8cQ9ETHmDfKhg;
-using euQmxlH3oTVe0HX6TZ;
-using IntegrityCheck;
 using ErrorTracking;
+using IntegrityCheck;
 using PayloadCipher;
 using SecureResponses;
 

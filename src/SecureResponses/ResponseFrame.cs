@@ -1,7 +1,6 @@
 using System;
-using e3DX0j0NuQbsUV8Twt;
-using euQmxlH3oTVe0HX6TZ;
 using ErrorTracking;
+using SecureMessaging;
 using IntegrityCheck;
 using PayloadCipher;
 

@@ -6,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Text;
-using eODgI8cQ9ETHmDfKhg;
+using SecureMessaging;
 using IntegrityCheck;
 using PayloadCipher;
 

@@ -29,7 +29,7 @@ namespace App.Licensing
         internal long           SendHandshake             (long handle)
         {
             byte[]payload       = App.Utilities.TextBytes.ToBytes(IntegrityGuard.ProcessMemoryAccess.GetString(608));
-            return session.SendCommandWithStoredKey(handle, eODgI8cQ9ETHmDfKhg.CommandCode.Handshake, 0x0, payload, null);
+            return session.SendCommandWithStoredKey(handle, SecureMessaging.CommandCode.Handshake, 0x0, payload, null);
         }
         /// <summary>
         /// Three steps run in a fixed order and stop at the first failure. It returns 1 if the raw
@@ -72,36 +72,36 @@ namespace App.Licensing
         {
             byte[]buffer        = new byte[32];
             Array.Copy(key, buffer, key.Length);
-            if (0x0L != session.SendCommandWithStoredKey(handle, eODgI8cQ9ETHmDfKhg.CommandCode.SetKey, 0x0, buffer, null))
+            if (0x0L != session.SendCommandWithStoredKey(handle, SecureMessaging.CommandCode.SetKey, 0x0, buffer, null))
             {
                 // GetAccessMode gets Anonymous after a failed send and Authenticated after a
                 // successful one.
-                session.GetAccessMode(handle, ecIHtpRHGtVyuMb9E4.AccessMode.Anonymous);
+                session.GetAccessMode(handle, DeviceAccess.AccessMode.Anonymous);
                 return 0x1L;
             }
-            session.GetAccessMode(handle, ecIHtpRHGtVyuMb9E4.AccessMode.Authenticated);
+            session.GetAccessMode(handle, DeviceAccess.AccessMode.Authenticated);
             return 0x0L;
         }
         internal long           ResetDevice               (long handle)
         {
-            if (0x0L != session.SendCommandWithStoredKey(handle, eODgI8cQ9ETHmDfKhg.CommandCode.Reset, 0x0, null, null))
+            if (0x0L != session.SendCommandWithStoredKey(handle, SecureMessaging.CommandCode.Reset, 0x0, null, null))
             {
                 return 0x1L;
             }
             // GetAccessMode gets Anonymous only when the reset succeeds.
-            session.GetAccessMode(handle, ecIHtpRHGtVyuMb9E4.AccessMode.Anonymous);
+            session.GetAccessMode(handle, DeviceAccess.AccessMode.Anonymous);
             return 0x0L;
         }
         internal long           ValidateKey               (long handle, byte[]key)
         {
             byte[]buffer        = new byte[32];
             Array.Copy(key, buffer, key.Length);
-            if (0x0L != session.SendCommandWithStoredKey(handle, eODgI8cQ9ETHmDfKhg.CommandCode.ValidateKey, 0x0, buffer, null))
+            if (0x0L != session.SendCommandWithStoredKey(handle, SecureMessaging.CommandCode.ValidateKey, 0x0, buffer, null))
             {
-                session.GetAccessMode(handle, ecIHtpRHGtVyuMb9E4.AccessMode.Anonymous);
+                session.GetAccessMode(handle, DeviceAccess.AccessMode.Anonymous);
                 return 0x1L;
             }
-            session.GetAccessMode(handle, ecIHtpRHGtVyuMb9E4.AccessMode.Authenticated);
+            session.GetAccessMode(handle, DeviceAccess.AccessMode.Authenticated);
             return 0x0L;
         }
         internal long           AuthenticateFirst         (long handle, byte[]hash)
@@ -110,34 +110,34 @@ namespace App.Licensing
             Array.Copy(hash, buffer, hash.Length);
             // SetAccessMode must succeed before the hash is sent. Only that failure and final
             // success are recorded in ErrorLog.
-            if (0x0L != session.SetAccessMode(handle, ecIHtpRHGtVyuMb9E4.AccessMode.Authenticated))
+            if (0x0L != session.SetAccessMode(handle, DeviceAccess.AccessMode.Authenticated))
             {
-                ErrorTracking.ErrorLog.RecordStatus(e3DX0j0NuQbsUV8Twt.StatusCode.AccessDenied);
+                ErrorTracking.ErrorLog.RecordStatus(ErrorTracking.StatusCode.AccessDenied);
                 return 0x1L;
             }
-            if (0x0L != session.SendCommandWithStoredKey(handle, eODgI8cQ9ETHmDfKhg.CommandCode.AuthenticateFirst, 0x0, buffer, null))
+            if (0x0L != session.SendCommandWithStoredKey(handle, SecureMessaging.CommandCode.AuthenticateFirst, 0x0, buffer, null))
             {
-                session.GetAccessMode(handle, ecIHtpRHGtVyuMb9E4.AccessMode.Anonymous);
+                session.GetAccessMode(handle, DeviceAccess.AccessMode.Anonymous);
                 return 0x2L;
             }
-            ErrorTracking.ErrorLog.RecordStatus(e3DX0j0NuQbsUV8Twt.StatusCode.Success);
+            ErrorTracking.ErrorLog.RecordStatus(ErrorTracking.StatusCode.Success);
             return 0x0L;
         }
         internal long           AuthenticateSecond        (long handle, byte[]hash)
         {
             byte[]buffer        = new byte[32];
             Array.Copy(hash, buffer, hash.Length);
-            if (0x0L != session.SetAccessMode(handle, ecIHtpRHGtVyuMb9E4.AccessMode.Authenticated))
+            if (0x0L != session.SetAccessMode(handle, DeviceAccess.AccessMode.Authenticated))
             {
-                ErrorTracking.ErrorLog.RecordStatus(e3DX0j0NuQbsUV8Twt.StatusCode.AccessDenied);
+                ErrorTracking.ErrorLog.RecordStatus(ErrorTracking.StatusCode.AccessDenied);
                 return 0x1L;
             }
-            if (0x0L != session.SendCommandWithStoredKey(handle, eODgI8cQ9ETHmDfKhg.CommandCode.AuthenticateSecond, 0x0, buffer, null))
+            if (0x0L != session.SendCommandWithStoredKey(handle, SecureMessaging.CommandCode.AuthenticateSecond, 0x0, buffer, null))
             {
-                session.GetAccessMode(handle, ecIHtpRHGtVyuMb9E4.AccessMode.Anonymous);
+                session.GetAccessMode(handle, DeviceAccess.AccessMode.Anonymous);
                 return 0x2L;
             }
-            ErrorTracking.ErrorLog.RecordStatus(e3DX0j0NuQbsUV8Twt.StatusCode.Success);
+            ErrorTracking.ErrorLog.RecordStatus(ErrorTracking.StatusCode.Success);
             return 0x0L;
         }
         internal long           ReadSerialNumber          (long handle, ref string serial)
@@ -145,7 +145,7 @@ namespace App.Licensing
             byte[]response      = new byte[16];
             // The serial is 16 response bytes, each formatted with the same format string. serial
             // is left untouched on failure.
-            if (0x0L != session.SendCommandWithStoredKey(handle, eODgI8cQ9ETHmDfKhg.CommandCode.ReadSerialNumber, 0x0, null, response))
+            if (0x0L != session.SendCommandWithStoredKey(handle, SecureMessaging.CommandCode.ReadSerialNumber, 0x0, null, response))
             {
                 return 0x1L;
             }
@@ -165,7 +165,7 @@ namespace App.Licensing
             byte[]buffer        = new byte[32];
             Array.Copy(prefix, buffer, prefix.Length);
             Array.Copy(data, 0x0, buffer, prefix.Length, data.Length);
-            return session.SendCommandWithStoredKey(handle, eODgI8cQ9ETHmDfKhg.CommandCode.WriteData, 0x0, buffer, null);
+            return session.SendCommandWithStoredKey(handle, SecureMessaging.CommandCode.WriteData, 0x0, buffer, null);
         }
         internal long           WriteWord                 (long handle, byte[]data)
         {
@@ -173,30 +173,30 @@ namespace App.Licensing
             // never reaches the device.
             if (data.Length                 > 0x8)
             {
-                ErrorTracking.ErrorLog.RecordStatus(e3DX0j0NuQbsUV8Twt.StatusCode.InvalidParameter);
+                ErrorTracking.ErrorLog.RecordStatus(ErrorTracking.StatusCode.InvalidParameter);
                 return 0x1L;
             }
-            if (0x0L != session.SetAccessMode(handle, ecIHtpRHGtVyuMb9E4.AccessMode.Authenticated))
+            if (0x0L != session.SetAccessMode(handle, DeviceAccess.AccessMode.Authenticated))
             {
-                ErrorTracking.ErrorLog.RecordStatus(e3DX0j0NuQbsUV8Twt.StatusCode.AccessDenied);
+                ErrorTracking.ErrorLog.RecordStatus(ErrorTracking.StatusCode.AccessDenied);
                 return 0x2L;
             }
-            return session.SendCommandWithStoredKey(handle, eODgI8cQ9ETHmDfKhg.CommandCode.WriteWord, 0x0, data, null);
+            return session.SendCommandWithStoredKey(handle, SecureMessaging.CommandCode.WriteWord, 0x0, data, null);
         }
         internal long           ReadWord                  (long handle, byte[]data)
         {
             if (data.Length                 > 0x8)
             {
-                ErrorTracking.ErrorLog.RecordStatus(e3DX0j0NuQbsUV8Twt.StatusCode.InvalidParameter);
+                ErrorTracking.ErrorLog.RecordStatus(ErrorTracking.StatusCode.InvalidParameter);
                 return 0x1L;
             }
-            if (0x0L != session.SetAccessMode(handle, ecIHtpRHGtVyuMb9E4.AccessMode.Authenticated))
+            if (0x0L != session.SetAccessMode(handle, DeviceAccess.AccessMode.Authenticated))
             {
-                ErrorTracking.ErrorLog.RecordStatus(e3DX0j0NuQbsUV8Twt.StatusCode.AccessDenied);
+                ErrorTracking.ErrorLog.RecordStatus(ErrorTracking.StatusCode.AccessDenied);
                 return 0x2L;
             }
             // data is the output buffer. The device fills it up to its length.
-            return session.SendCommandWithStoredKey(handle, eODgI8cQ9ETHmDfKhg.CommandCode.ReadWord, 0x0, null, data);
+            return session.SendCommandWithStoredKey(handle, SecureMessaging.CommandCode.ReadWord, 0x0, null, data);
         }
         internal long           WriteBlock                (long handle, byte block, byte[]data)
         {
@@ -204,29 +204,29 @@ namespace App.Licensing
             // leave at 0.
             if (data.Length                 > 0x40)
             {
-                ErrorTracking.ErrorLog.RecordStatus(e3DX0j0NuQbsUV8Twt.StatusCode.InvalidParameter);
+                ErrorTracking.ErrorLog.RecordStatus(ErrorTracking.StatusCode.InvalidParameter);
                 return 0x1L;
             }
-            if (0x0L != session.SetAccessMode(handle, ecIHtpRHGtVyuMb9E4.AccessMode.Authenticated))
+            if (0x0L != session.SetAccessMode(handle, DeviceAccess.AccessMode.Authenticated))
             {
-                ErrorTracking.ErrorLog.RecordStatus(e3DX0j0NuQbsUV8Twt.StatusCode.AccessDenied);
+                ErrorTracking.ErrorLog.RecordStatus(ErrorTracking.StatusCode.AccessDenied);
                 return 0x2L;
             }
-            return session.SendCommandWithStoredKey(handle, eODgI8cQ9ETHmDfKhg.CommandCode.WriteBlock, block, data, null);
+            return session.SendCommandWithStoredKey(handle, SecureMessaging.CommandCode.WriteBlock, block, data, null);
         }
         internal long           ReadBlock                 (long handle, byte block, byte[]data)
         {
             if (data.Length                 > 0x40)
             {
-                ErrorTracking.ErrorLog.RecordStatus(e3DX0j0NuQbsUV8Twt.StatusCode.InvalidParameter);
+                ErrorTracking.ErrorLog.RecordStatus(ErrorTracking.StatusCode.InvalidParameter);
                 return 0x1L;
             }
-            if (0x0L != session.SetAccessMode(handle, ecIHtpRHGtVyuMb9E4.AccessMode.Authenticated))
+            if (0x0L != session.SetAccessMode(handle, DeviceAccess.AccessMode.Authenticated))
             {
-                ErrorTracking.ErrorLog.RecordStatus(e3DX0j0NuQbsUV8Twt.StatusCode.AccessDenied);
+                ErrorTracking.ErrorLog.RecordStatus(ErrorTracking.StatusCode.AccessDenied);
                 return 0x2L;
             }
-            return session.SendCommandWithStoredKey(handle, eODgI8cQ9ETHmDfKhg.CommandCode.ReadBlock, block, null, data);
+            return session.SendCommandWithStoredKey(handle, SecureMessaging.CommandCode.ReadBlock, block, null, data);
         }
         /// <summary>
         /// The outputs are in a different order than the offsets: the second parameter takes offset
@@ -235,7 +235,7 @@ namespace App.Licensing
         internal long           QueryStatus               (long handle, ref long valueAt0, ref long valueAt10, ref long valueAt2, ref long valueAt8)
         {
             byte[]response      = new byte[16];
-            if (0x0L != session.SendCommandWithStoredKey(handle, eODgI8cQ9ETHmDfKhg.CommandCode.QueryStatus, 0x0, null, response))
+            if (0x0L != session.SendCommandWithStoredKey(handle, SecureMessaging.CommandCode.QueryStatus, 0x0, null, response))
             {
                 return 0x1L;
             }
@@ -254,16 +254,16 @@ namespace App.Licensing
                 // Only 0 and 1 are accepted. An empty array passes this check.
                 if (flag != 0x0 && flag != 0x1)
                 {
-                    ErrorTracking.ErrorLog.RecordStatus(e3DX0j0NuQbsUV8Twt.StatusCode.InvalidParameter);
+                    ErrorTracking.ErrorLog.RecordStatus(ErrorTracking.StatusCode.InvalidParameter);
                     return 0x1L;
                 }
             }
-            if (0x0L != session.SetAccessMode(handle, ecIHtpRHGtVyuMb9E4.AccessMode.Authenticated))
+            if (0x0L != session.SetAccessMode(handle, DeviceAccess.AccessMode.Authenticated))
             {
-                ErrorTracking.ErrorLog.RecordStatus(e3DX0j0NuQbsUV8Twt.StatusCode.AccessDenied);
+                ErrorTracking.ErrorLog.RecordStatus(ErrorTracking.StatusCode.AccessDenied);
                 return 0x2L;
             }
-            if (0x0L != session.SendCommandWithStoredKey(handle, eODgI8cQ9ETHmDfKhg.CommandCode.WriteFlags, 0x0, flags, null))
+            if (0x0L != session.SendCommandWithStoredKey(handle, SecureMessaging.CommandCode.WriteFlags, 0x0, flags, null))
             {
                 // A failed send returns 2, the same code as a refused access mode.
                 return 0x2L;
@@ -275,12 +275,12 @@ namespace App.Licensing
         /// </summary>
         internal long           ReadRecord                (long handle, byte[]record)
         {
-            if (0x0L != session.SetAccessMode(handle, ecIHtpRHGtVyuMb9E4.AccessMode.Authenticated))
+            if (0x0L != session.SetAccessMode(handle, DeviceAccess.AccessMode.Authenticated))
             {
-                ErrorTracking.ErrorLog.RecordStatus(e3DX0j0NuQbsUV8Twt.StatusCode.AccessDenied);
+                ErrorTracking.ErrorLog.RecordStatus(ErrorTracking.StatusCode.AccessDenied);
                 return 0x1L;
             }
-            return session.SendCommandWithStoredKey(handle, eODgI8cQ9ETHmDfKhg.CommandCode.ReadRecord, 0x0, null, record);
+            return session.SendCommandWithStoredKey(handle, SecureMessaging.CommandCode.ReadRecord, 0x0, null, record);
         }
     };
 }

@@ -1,4 +1,4 @@
-namespace eODgI8cQ9ETHmDfKhg
+namespace SecureMessaging
 {
 	/// <summary>
 	/// The commands sent to the key; SecureSession.BuildFrame writes each as one byte.

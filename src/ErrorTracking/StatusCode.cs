@@ -1,4 +1,4 @@
-namespace e3DX0j0NuQbsUV8Twt
+namespace ErrorTracking
 {
 	/// <summary>
 	/// What ErrorLog records; LorvitorGetLastError hands the first value held to the caller, and 0

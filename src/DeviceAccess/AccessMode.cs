@@ -1,4 +1,4 @@
-namespace ecIHtpRHGtVyuMb9E4
+namespace DeviceAccess
 {
 	/// <summary>
 	/// A handle's state. DeviceRegistry.ValidateStateTransition refuses a mode lower than the

@@ -1,4 +1,4 @@
-namespace euQmxlH3oTVe0HX6TZ
+namespace SecureMessaging
 {
 	/// <summary>
 	/// The first, unencrypted byte of a frame.
