@@ -64,9 +64,9 @@ namespace HardwareSession
 		}
 
 		/// <summary>
-		/// Despite its name, records mode as the handle's state.
+		/// Records mode as the handle's state.
 		/// </summary>
-		internal long GetAccessMode(long handle, AccessMode mode)
+		internal long SetAccessMode(long handle, AccessMode mode)
 		{
 			lock (this.registry)
 			{
@@ -77,7 +77,7 @@ namespace HardwareSession
 		/// <summary>
 		/// 0 when the handle's state lets it act in mode.
 		/// </summary>
-		internal long SetAccessMode(long handle, AccessMode mode)
+		internal long CheckAccessMode(long handle, AccessMode mode)
 		{
 			lock (this.registry)
 			{

@@ -74,12 +74,12 @@ namespace App.Licensing
             Array.Copy(key, buffer, key.Length);
             if (0x0L != session.SendCommandWithStoredKey(handle, SecureMessaging.CommandCode.SetKey, 0x0, buffer, null))
             {
-                // GetAccessMode gets Anonymous after a failed send and Authenticated after a
+                // SetAccessMode records Anonymous after a failed send and Authenticated after a
                 // successful one.
-                session.GetAccessMode(handle, DeviceAccess.AccessMode.Anonymous);
+                session.SetAccessMode(handle, DeviceAccess.AccessMode.Anonymous);
                 return 0x1L;
             }
-            session.GetAccessMode(handle, DeviceAccess.AccessMode.Authenticated);
+            session.SetAccessMode(handle, DeviceAccess.AccessMode.Authenticated);
             return 0x0L;
         }
         internal long           ResetDevice               (long handle)
@@ -88,8 +88,8 @@ namespace App.Licensing
             {
                 return 0x1L;
             }
-            // GetAccessMode gets Anonymous only when the reset succeeds.
-            session.GetAccessMode(handle, DeviceAccess.AccessMode.Anonymous);
+            // SetAccessMode records Anonymous only when the reset succeeds.
+            session.SetAccessMode(handle, DeviceAccess.AccessMode.Anonymous);
             return 0x0L;
         }
         internal long           ValidateKey               (long handle, byte[]key)
@@ -98,26 +98,26 @@ namespace App.Licensing
             Array.Copy(key, buffer, key.Length);
             if (0x0L != session.SendCommandWithStoredKey(handle, SecureMessaging.CommandCode.ValidateKey, 0x0, buffer, null))
             {
-                session.GetAccessMode(handle, DeviceAccess.AccessMode.Anonymous);
+                session.SetAccessMode(handle, DeviceAccess.AccessMode.Anonymous);
                 return 0x1L;
             }
-            session.GetAccessMode(handle, DeviceAccess.AccessMode.Authenticated);
+            session.SetAccessMode(handle, DeviceAccess.AccessMode.Authenticated);
             return 0x0L;
         }
         internal long           AuthenticateFirst         (long handle, byte[]hash)
         {
             byte[]buffer        = new byte[32];
             Array.Copy(hash, buffer, hash.Length);
-            // SetAccessMode must succeed before the hash is sent. Only that failure and final
+            // CheckAccessMode must succeed before the hash is sent. Only that failure and final
             // success are recorded in ErrorLog.
-            if (0x0L != session.SetAccessMode(handle, DeviceAccess.AccessMode.Authenticated))
+            if (0x0L != session.CheckAccessMode(handle, DeviceAccess.AccessMode.Authenticated))
             {
                 ErrorTracking.ErrorLog.RecordStatus(ErrorTracking.StatusCode.AccessDenied);
                 return 0x1L;
             }
             if (0x0L != session.SendCommandWithStoredKey(handle, SecureMessaging.CommandCode.AuthenticateFirst, 0x0, buffer, null))
             {
-                session.GetAccessMode(handle, DeviceAccess.AccessMode.Anonymous);
+                session.SetAccessMode(handle, DeviceAccess.AccessMode.Anonymous);
                 return 0x2L;
             }
             ErrorTracking.ErrorLog.RecordStatus(ErrorTracking.StatusCode.Success);
@@ -127,14 +127,14 @@ namespace App.Licensing
         {
             byte[]buffer        = new byte[32];
             Array.Copy(hash, buffer, hash.Length);
-            if (0x0L != session.SetAccessMode(handle, DeviceAccess.AccessMode.Authenticated))
+            if (0x0L != session.CheckAccessMode(handle, DeviceAccess.AccessMode.Authenticated))
             {
                 ErrorTracking.ErrorLog.RecordStatus(ErrorTracking.StatusCode.AccessDenied);
                 return 0x1L;
             }
             if (0x0L != session.SendCommandWithStoredKey(handle, SecureMessaging.CommandCode.AuthenticateSecond, 0x0, buffer, null))
             {
-                session.GetAccessMode(handle, DeviceAccess.AccessMode.Anonymous);
+                session.SetAccessMode(handle, DeviceAccess.AccessMode.Anonymous);
                 return 0x2L;
             }
             ErrorTracking.ErrorLog.RecordStatus(ErrorTracking.StatusCode.Success);
@@ -176,7 +176,7 @@ namespace App.Licensing
                 ErrorTracking.ErrorLog.RecordStatus(ErrorTracking.StatusCode.InvalidParameter);
                 return 0x1L;
             }
-            if (0x0L != session.SetAccessMode(handle, DeviceAccess.AccessMode.Authenticated))
+            if (0x0L != session.CheckAccessMode(handle, DeviceAccess.AccessMode.Authenticated))
             {
                 ErrorTracking.ErrorLog.RecordStatus(ErrorTracking.StatusCode.AccessDenied);
                 return 0x2L;
@@ -190,7 +190,7 @@ namespace App.Licensing
                 ErrorTracking.ErrorLog.RecordStatus(ErrorTracking.StatusCode.InvalidParameter);
                 return 0x1L;
             }
-            if (0x0L != session.SetAccessMode(handle, DeviceAccess.AccessMode.Authenticated))
+            if (0x0L != session.CheckAccessMode(handle, DeviceAccess.AccessMode.Authenticated))
             {
                 ErrorTracking.ErrorLog.RecordStatus(ErrorTracking.StatusCode.AccessDenied);
                 return 0x2L;
@@ -207,7 +207,7 @@ namespace App.Licensing
                 ErrorTracking.ErrorLog.RecordStatus(ErrorTracking.StatusCode.InvalidParameter);
                 return 0x1L;
             }
-            if (0x0L != session.SetAccessMode(handle, DeviceAccess.AccessMode.Authenticated))
+            if (0x0L != session.CheckAccessMode(handle, DeviceAccess.AccessMode.Authenticated))
             {
                 ErrorTracking.ErrorLog.RecordStatus(ErrorTracking.StatusCode.AccessDenied);
                 return 0x2L;
@@ -221,7 +221,7 @@ namespace App.Licensing
                 ErrorTracking.ErrorLog.RecordStatus(ErrorTracking.StatusCode.InvalidParameter);
                 return 0x1L;
             }
-            if (0x0L != session.SetAccessMode(handle, DeviceAccess.AccessMode.Authenticated))
+            if (0x0L != session.CheckAccessMode(handle, DeviceAccess.AccessMode.Authenticated))
             {
                 ErrorTracking.ErrorLog.RecordStatus(ErrorTracking.StatusCode.AccessDenied);
                 return 0x2L;
@@ -258,7 +258,7 @@ namespace App.Licensing
                     return 0x1L;
                 }
             }
-            if (0x0L != session.SetAccessMode(handle, DeviceAccess.AccessMode.Authenticated))
+            if (0x0L != session.CheckAccessMode(handle, DeviceAccess.AccessMode.Authenticated))
             {
                 ErrorTracking.ErrorLog.RecordStatus(ErrorTracking.StatusCode.AccessDenied);
                 return 0x2L;
@@ -275,7 +275,7 @@ namespace App.Licensing
         /// </summary>
         internal long           ReadRecord                (long handle, byte[]record)
         {
-            if (0x0L != session.SetAccessMode(handle, DeviceAccess.AccessMode.Authenticated))
+            if (0x0L != session.CheckAccessMode(handle, DeviceAccess.AccessMode.Authenticated))
             {
                 ErrorTracking.ErrorLog.RecordStatus(ErrorTracking.StatusCode.AccessDenied);
                 return 0x1L;
