@@ -131,17 +131,17 @@ namespace DeviceAccess {
         report[i] = 0;
       }
 
-      rc = HidDeviceInterop.NativeMethods.GetFeature( handle, report, BuildNumber() );
+      rc = HidDeviceInterop.NativeMethods.GetFeature( handle, report, FeatureReportLength() );
 
-      if( rc == HidDeviceInterop.NativeMethods.RetryCount ) {
+      if( rc == HidDeviceInterop.NativeMethods.TransferFailed ) {
         ErrorLog.RecordStatus( StatusCode.ReadFailed );
         return 2;
       }
 
-      for( int i = 0; i < ( BuildNumber() - 1 ); i++ ) {
+      for( int i = 0; i < ( FeatureReportLength() - 1 ); i++ ) {
         data[i] = report[i + 1];
       }
-      Array.Resize( ref data, (int)BuildNumber() - 1 );
+      Array.Resize( ref data, (int)FeatureReportLength() - 1 );
 
       ErrorLog.RecordStatus( StatusCode.Success );
       return 0;
@@ -165,13 +165,13 @@ namespace DeviceAccess {
 
       report[0] = 0;
 
-      for( int i = 0; i < ( BuildNumber() - 1 ); i++ ) {
+      for( int i = 0; i < ( FeatureReportLength() - 1 ); i++ ) {
         report[i + 1] = normal[i];
       }
 
-      rc = HidDeviceInterop.NativeMethods.SetFeature( handle, report, BuildNumber() );
+      rc = HidDeviceInterop.NativeMethods.SetFeature( handle, report, FeatureReportLength() );
 
-      if( rc == HidDeviceInterop.NativeMethods.RetryCount ) {
+      if( rc == HidDeviceInterop.NativeMethods.TransferFailed ) {
         ErrorLog.RecordStatus( StatusCode.WriteFailed );
         return 2;
       }
@@ -200,13 +200,13 @@ namespace DeviceAccess {
 
 
     //プロパティ定義。
-    internal uint MinorVersion() {
+    internal uint OutputReportLength() {
       return outputReportLength;
     }
     internal uint InputReportLength() {
       return inputReportLength;
     }
-    internal uint BuildNumber() {
+    internal uint FeatureReportLength() {
       return featureReportLength;
     }
     internal string GetDevicePath() {

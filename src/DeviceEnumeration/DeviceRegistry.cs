@@ -16,7 +16,7 @@ namespace DeviceEnumeration {
       deviceIds = null;
 
 
-      string info3 = string.Format( ProcessMemoryAccess.e3qofRYcYb( 0 ), vendorId, productId );
+      string info3 = string.Format( ProcessMemoryAccess.GetDeviceString( 0 ), vendorId, productId );
 
 
       Guid devClass = HidDeviceInterop.NativeMethods.HidClassGuid();
@@ -59,7 +59,7 @@ namespace DeviceEnumeration {
         }
 
       } catch(Exception ex) {
-        ApplicationException appEx = new ApplicationException( ProcessMemoryAccess.e3qofRYcYb( 46 ) + Marshal.GetLastWin32Error(), ex );
+        ApplicationException appEx = new ApplicationException( ProcessMemoryAccess.GetDeviceString( 46 ) + Marshal.GetLastWin32Error(), ex );
         throw appEx;
       } finally {
         HidDeviceInterop.NativeMethods.DestroyDeviceInfoList( hDevInfo );
@@ -192,9 +192,9 @@ namespace DeviceEnumeration {
         HidDeviceInterop.NativeMethods.DeviceInterfaceDetailData detail = new HidDeviceInterop.NativeMethods.DeviceInterfaceDetailData();
 
         if( IntPtr.Size == 8 ) {
-          detail.eEaXamFCEC = 8;
+          detail.Size = 8;
         } else {
-          detail.eEaXamFCEC = 5;
+          detail.Size = 5;
         }
 
         if( HidDeviceInterop.NativeMethods.GetDeviceInterfaceDetail(

@@ -19,7 +19,7 @@ namespace HidDeviceInterop
 		/// <summary>
 		/// What GetFeature and SetFeature return when the transfer fails.
 		/// </summary>
-		internal const int RetryCount = 0;
+		internal const int TransferFailed = 0;
 
 		internal struct DeviceInterfaceData
 		{
@@ -28,7 +28,7 @@ namespace HidDeviceInterop
 
 		internal struct DeviceInterfaceDetailData
 		{
-			internal int eEaXamFCEC;
+			internal int Size;
 
 			internal string DevicePath;
 		}
@@ -137,7 +137,7 @@ namespace HidDeviceInterop
 			Key key;
 			if (!NativeMethods.handles.TryGetValue(handle, out key))
 			{
-				return NativeMethods.RetryCount;
+				return NativeMethods.TransferFailed;
 			}
 			byte[] frame = new byte[length - 1];
 			Array.Copy(report, 1, frame, 0, frame.Length);
@@ -156,7 +156,7 @@ namespace HidDeviceInterop
 			Key key;
 			if (!NativeMethods.handles.TryGetValue(handle, out key) || key.Answer == null)
 			{
-				return NativeMethods.RetryCount;
+				return NativeMethods.TransferFailed;
 			}
 			report[0] = 0;
 			Array.Copy(key.Answer, 0, report, 1, length - 1);

@@ -9,7 +9,7 @@ namespace IntegrityGuard
 			return string.Empty;
 		}
 
-		internal static string e3qofRYcYb(int offset)
+		internal static string GetDeviceString(int offset)
 		{
 			return string.Empty;
 		}
