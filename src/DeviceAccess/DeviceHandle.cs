@@ -60,8 +60,8 @@ namespace DeviceAccess {
     internal long Open() {
       handle = HidDeviceInterop.NativeMethods.CreateFile(
         devicePath,
-        (uint)( 0x80000000 | 0x40000000 ), //アクセス：読込／書込
-        (uint)( 0x00000001 | 0x00000002 ), //共有：読込／書込
+        0x80000000 | 0x40000000, //アクセス：読込／書込
+        0x00000001 | 0x00000002, //共有：読込／書込
         IntPtr.Zero,
         3, //開ける
         0, //標準

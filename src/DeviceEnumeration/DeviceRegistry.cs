@@ -37,7 +37,7 @@ namespace DeviceEnumeration {
         devices.Clear();
 
         HidDeviceInterop.NativeMethods.DeviceInterfaceData infoData = new HidDeviceInterop.NativeMethods.DeviceInterfaceData();
-        infoData.Size = (int)Marshal.SizeOf( infoData );
+        infoData.Size = Marshal.SizeOf( infoData );
 
         int index = 0;
 
@@ -59,8 +59,7 @@ namespace DeviceEnumeration {
         }
 
       } catch(Exception ex) {
-        ApplicationException appEx = new ApplicationException( ProcessMemoryAccess.GetDeviceString( 46 ) + Marshal.GetLastWin32Error(), ex );
-        throw appEx;
+        throw new ApplicationException( ProcessMemoryAccess.GetDeviceString( 46 ) + Marshal.GetLastWin32Error(), ex );
       } finally {
         HidDeviceInterop.NativeMethods.DestroyDeviceInfoList( hDevInfo );
       }

@@ -14,7 +14,7 @@ namespace ErrorTracking
 			{
 				ErrorLog.statuses.Add(status);
 			}
-			return (long)ErrorLog.statuses.Count;
+			return ErrorLog.statuses.Count;
 		}
 
 		internal static long PeekFirstError()

@@ -5,13 +5,11 @@ namespace IntegrityCheck
 		internal static byte ComputeXorChecksum(byte[] data, int length)
 		{
 			byte checksum = 0;
-			int i = 0;
-			for (i = 0; i < length; i++)
+			for (int i = 0; i < length; i++)
 			{
 				checksum ^= data[i];
 			}
-			checksum = (byte)(~(byte)checksum);
-			return checksum;
+			return (byte)~checksum;
 		}
 	}
 }

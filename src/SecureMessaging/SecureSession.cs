@@ -23,12 +23,11 @@ namespace SecureMessaging
 			this.challengeNonce = BitConverter.ToInt16(nonces, 2);
 			if (data != null)
 			{
-				Array.Copy(data, this.payload, (long)data.Length);
+				Array.Copy(data, this.payload, data.Length);
 			}
 			byte[] array = this.Serialize();
 			this.checksum = Checksum.ComputeXorChecksum(array, array.Length - 1);
-			byte[] result = this.Encrypt(key);
-			return result;
+			return this.Encrypt(key);
 		}
 
 		internal long VerifyResponse(ResponseFrame response)
@@ -128,12 +127,12 @@ namespace SecureMessaging
 			array[num++] = this.channelId;
 			array[num++] = this.messageCounter;
 			byte[] bytes = BitConverter.GetBytes(this.sessionNonce);
-			Array.Copy(bytes, 0, array, num, (long)bytes.Length);
+			Array.Copy(bytes, 0, array, num, bytes.Length);
 			num += 2;
 			bytes = BitConverter.GetBytes(this.challengeNonce);
-			Array.Copy(bytes, 0, array, num, (long)bytes.Length);
+			Array.Copy(bytes, 0, array, num, bytes.Length);
 			num += 2;
-			Array.Copy(this.payload, 0, array, num, (long)this.payload.Length);
+			Array.Copy(this.payload, 0, array, num, this.payload.Length);
 			num += this.payload.Length;
 			array[num] = this.checksum;
 			Array.Resize<byte>(ref array, num + 1);

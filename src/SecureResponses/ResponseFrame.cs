@@ -24,7 +24,7 @@ namespace SecureResponses
 			num += 2;
 			this.challengeNonce = BitConverter.ToInt16(data, num);
 			num += 2;
-			Array.Copy(data, num, this.sessionData, 0, (long)this.sessionData.Length);
+			Array.Copy(data, num, this.sessionData, 0, this.sessionData.Length);
 			num += this.sessionData.Length;
 			this.checksum = data[num];
 			ErrorLog.RecordStatus(StatusCode.Success);
@@ -34,8 +34,7 @@ namespace SecureResponses
 		internal long ValidateFrame(FrameKind kind, byte[] data, byte[] key)
 		{
 			byte[] array = this.Decrypt(data, key);
-			long num = this.Parse(array);
-			if (num != 0L)
+			if (this.Parse(array) != 0L)
 			{
 				return 1L;
 			}
