@@ -83,12 +83,12 @@ namespace DeviceAccess {
 
       try {
 
-        HidDeviceInterop.NativeMethods.HidCapabilities tmpStr;
-        HidDeviceInterop.NativeMethods.GetCaps( ptr, out tmpStr );
+        HidDeviceInterop.NativeMethods.HidCapabilities capabilities;
+        HidDeviceInterop.NativeMethods.GetCaps( ptr, out capabilities );
 
-        inputReportLength = (uint)tmpStr.InputReportByteLength;
-        outputReportLength = (uint)tmpStr.OutputReportByteLength;
-        featureReportLength = (uint)tmpStr.FeatureReportByteLength;
+        inputReportLength = (uint)capabilities.InputReportByteLength;
+        outputReportLength = (uint)capabilities.OutputReportByteLength;
+        featureReportLength = (uint)capabilities.FeatureReportByteLength;
 
       } catch(Exception) {
         return 3;
@@ -150,7 +150,7 @@ namespace DeviceAccess {
 
 
 
-    internal long Write( byte[] normal ) {
+    internal long Write( byte[] data ) {
       if( 0 != EnsureOpen() ) {
         ErrorLog.RecordStatus( StatusCode.WriteOpenFailed );
         return 1;
@@ -166,7 +166,7 @@ namespace DeviceAccess {
       report[0] = 0;
 
       for( int i = 0; i < ( FeatureReportLength() - 1 ); i++ ) {
-        report[i + 1] = normal[i];
+        report[i + 1] = data[i];
       }
 
       rc = HidDeviceInterop.NativeMethods.SetFeature( handle, report, FeatureReportLength() );

@@ -16,7 +16,7 @@ namespace DeviceEnumeration {
       deviceIds = null;
 
 
-      string info3 = string.Format( ProcessMemoryAccess.GetDeviceString( 0 ), vendorId, productId );
+      string pathFilter = string.Format( ProcessMemoryAccess.GetDeviceString( 0 ), vendorId, productId );
 
 
       Guid devClass = HidDeviceInterop.NativeMethods.HidClassGuid();
@@ -50,9 +50,9 @@ namespace DeviceEnumeration {
             (uint)index,
             ref infoData
         ) ) {
-          string str2 = ReadDevicePath( hDevInfo, ref infoData );
-          if( -1 != str2.IndexOf( info3 ) ) {
-            DeviceAccess.DeviceHandle device = new DeviceAccess.DeviceHandle( str2, nextId++ );
+          string path = ReadDevicePath( hDevInfo, ref infoData );
+          if( -1 != path.IndexOf( pathFilter ) ) {
+            DeviceAccess.DeviceHandle device = new DeviceAccess.DeviceHandle( path, nextId++ );
             devices.Add( device );
           }
           index++;
