@@ -176,7 +176,7 @@ namespace HidDeviceInterop
 				byte[] pin = Encoding.Default.GetBytes(userPin);
 				Array.Resize<byte>(ref pin, 32);
 				this.pinHash = MD5.HashData(pin);
-				this.Path = "\\\\?\\hid#vid_0925&pid_7a21#" + number + "#{4d1e55b2-f16f-11cf-88cb-001111000030}";
+				this.Path = "\\\\?\\hid#vid_0925&pid_7a21#" + number + "#{" + NativeMethods.HidClassGuid() + "}";
 			}
 
 			/// <summary>
